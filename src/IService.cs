@@ -1,5 +1,6 @@
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using TelsaNo.DineIn;
 
 /// <summary>
 /// With no UriTemplate, each operation's path is its method name. Renaming a method changes its URL

@@ -2,6 +2,7 @@ using System.Data.SqlClient;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Collections.Generic;
+using TelsaNo.DineIn;
 
 /// <summary>
 /// Without an Order on any member, DataContractSerializer writes and expects XML elements in

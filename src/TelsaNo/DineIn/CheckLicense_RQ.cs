@@ -1,4 +1,3 @@
-using QualaTia;
 using BDO.Utility;
 using BDO.Repository;
 using System.Net.NetworkInformation;

@@ -1,0 +1,300 @@
+using System;
+using TelsaNo.DineIn;
+
+public partial class Service
+{
+    public Delivery_RS Delivery(Delivery_RQ _Delivery_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public DeliveryStatus_RS DeliveryStatus(DeliveryStatus_RQ _DeliveryStatus_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public LoyaltyPoint_RS LoyaltyPoint(LoyaltyPoint_RQ _LoyaltyPoint_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public InsertGiftVoucherBF_RS InsertGiftVoucherBF(InsertGiftVoucherBF_RQ _InsertVoucher_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public FetchGiftVoucherBF_RS FetchGiftVoucherBF(FetchGiftVoucherBF_RQ _RetriveVoucher_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public InsertVoucher_RS InsertVoucher(InsertVoucher_RQ _InsertVoucher_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public RetriveVoucher_RS RetriveVoucher(RetriveVoucher_RQ _RetriveVoucher_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public UpdateUserVoucher_RS UpdateUsedVoucher(UpdateUserVoucher_RQ _UpdateUserVoucher_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OnlineOrder_RS OnlineOrder(OnlineOrder_RQ _OnlineOrder_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CheckLoyaltyPoint_RS CheckLoyaltyPoint(CheckLoyaltyPoint_RQ _CheckLoyaltyPoint_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CheckLoyaltyHistory_RS CheckLoyaltyHistory(CheckLoyaltyHistory_RQ _CheckLoyaltyHistory_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public GetLoyaltyPoint_RS GetLoyaltyPoint(GetLoyaltyPoint_RQ _GetLoyaltyPoint_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public GetLoyaltyHistory_RS GetLoyaltyHistory(GetLoyaltyHistory_RQ _GetLoyaltyHistory_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public ConvertLoyaltyPoint_RS ConvertLoyaltyPoint(ConvertLoyaltyPoint_RQ _ConvertLoyaltyPoint_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public GetMultiplier_RS GetMultiplier(int cust_key)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CancelOrder_RS CancelOrder(CancelOrder_RQ _CancelOrder_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CheckStock_RS CheckStock(CheckStock_RQ _CheckStock_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CreateCustomer_RS CreateCustomer(CreateCustomer_RQ _CreateCustomer_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public EnterpriseDineInLocations_RS EnterpriseDineInLocations(EnterpriseDineInLocations_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public EnterpriseDineInActiveTables_RS EnterpriseDineInActiveTables(EnterpriseDineInActiveTables_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public Customer_RS Customer(Customer_RQ _Customer_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public MainGroup_RS MainGroup(MainGroup_RQ _MainGroup_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public SubGroup_RS SubGroup(SubGroup_RQ _SubGroup_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public SubSegment_RS SubSegment(SubSegment_RQ _SubSegment_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public MenuHierarchy_RS MenuHierarchy(MenuHierarchy_RQ _MenuHierarchy_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public Product_RS Product(Product_RQ _Product_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderStatus_RS OrderStatus(OrderStatus_RQ _OrderStatus_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OMSOrderStatus_RS OMSOrderStatus(OMSOrderStatus_RQ _OrderStatus_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public PINRecharge_RS PINRecharge(PINRecharge_RQ _PINRecharge_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public RetrivePaymentHistory_RS RetrivePaymentHistory(RetrivePaymentHistory_RQ _PaymentHistory_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public UpdatePaymentHistory_RS UpdatePaymentHistory(UpdatePaymentHistory_RQ _UpdatePaymentHistory_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public StudentBalance_RS StudentBalance(StudentBalance_RQ _StudentBalance_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public DeviceToken_RS SaveDeviceToken(DeviceToken_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public PaymentDetails_RS PaymentDetails(PaymentDetails_RQ _PaymentDetails_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public SyncCustomer_RS SyncCustomer(SyncCustomer_RQ _SyncCustomer_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public LTSDetails_RS LTSDetails(LTSDetails_RQ LTSDetails_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public FetchProductOnline_RS FetchProductOnline(FetchProductOnline_RQ _FetchProductOnline_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public FetchStudentDashboard_RS FetchStudentDashboard(FetchStudentDashboard_RQ _FetchStudentDashboard_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OtherDetails_RS OtherDetails(OtherDetails_RQ _FetchStudentDashboard_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public FetchDaywiseProductOnline_RS FetchProductOnlineDayWise(FetchDaywiseProductOnline_RQ _FetchDaywiseProductOnline_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public UpdateOrderStatusOMS_RS UpdateOrderStatusOMS(UpdateOrderStatusOMS_RQ _UpdateOrderStatusOMS_RQ)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse AcceptOrder(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse RejectOrder(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse CancelOrderGrubTech(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse StartOrder(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse DispatchedOrder(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse PreparedOrder(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public OrderResponse CompletedOrder(OrderRequest request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public ValidateWaiverByMobile_RS ValidateWaiverByMobile(ValidateWaiverByMobile_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CheckLicense_RS CheckLicense(CheckLicense_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public PurchaseNotification_RS SendPurchaseNotification(PurchaseNotification_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public CreateApprovalRequest_RS CreateApprovalRequest(CreateApprovalRequest_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public GetApprovalRequestStatus_RS GetApprovalRequestStatus(GetApprovalRequestStatus_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public SaveBulkOrder_RS SaveBulkOrder(SaveBulkOrder_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public UpdateBulkOrder_RS UpdateBulkOrder(UpdateBulkOrder_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public UpdateCustomerAddress_RS UpdateCustomerAddress(UpdateCustomerAddress_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public TastyGoStatus_RS UpdateTastyGoOrderStatus(TastyGoStatus_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public TurnstileValidate_RS ValidateTurnstileAccess(TurnstileValidate_RQ request)
+    {
+        throw new NotImplementedException();
+    }
+
+    public StudentRegistration_RS StudentRegistration(StudentRegistration_RQ _StudentRegistration_RQ)
+    {
+        throw new NotImplementedException();
+    }
+}

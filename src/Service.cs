@@ -1,0 +1,98 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using BDO.Repository;
+using Dapper;
+using TelsaNo.DineIn.Properties;
+
+/// <summary>
+/// Implements IService. Every operation answers with a Status and throws nothing: a refused request
+/// raises RequestRefused inside Answer, and any other exception becomes "110" with its message.
+/// </summary>
+public partial class Service : IService
+{
+    private sealed class RequestRefused : Exception
+    {
+        internal RequestRefused(string code, string message) : base(message)
+        {
+            Code = code;
+        }
+
+        internal string Code { get; private set; }
+    }
+
+    private static Status Success()
+    {
+        return new Status { ResultCode = "1", ResultStatus = "Success" };
+    }
+
+    private static Status Failed(string code, string error)
+    {
+        return new Status { ResultCode = code, ResultStatus = "Failed", Error = error };
+    }
+
+    private static T Answer<T>(Func<T> work, Func<Status, T> failed)
+    {
+        try
+        {
+            return work();
+        }
+        catch (RequestRefused refused)
+        {
+            return failed(Failed(refused.Code, refused.Message));
+        }
+        catch (Exception ex)
+        {
+            return failed(Failed("110", ex.Message));
+        }
+    }
+
+    private static void CheckAuthKey(string authKey)
+    {
+        if (!DineInSecurity.IsServiceKeyValid(authKey, Settings.Default.ServiceKey))
+            throw new RequestRefused("101", "AuthKey is missing or wrong.");
+    }
+
+    private static RequestRefused Invalid(string message)
+    {
+        return new RequestRefused("102", message);
+    }
+
+    private static RequestRefused NotFound(string message)
+    {
+        return new RequestRefused("103", message);
+    }
+
+    public int CheckMethod()
+    {
+        try
+        {
+            using (var db = OnlineDatabase.Open())
+                return db.ExecuteScalar<int>("SELECT 1");
+        }
+        catch (Exception)
+        {
+            return 0;
+        }
+    }
+
+    public CheckService_RS CheckService(CheckService_RQ _CheckService_RQ)
+    {
+        return new CheckService_RS { OutputString = _CheckService_RQ == null ? null : _CheckService_RQ.InputString };
+    }
+
+    public Location_RS Location(Location_RQ _Location_RQ)
+    {
+        return Answer(() =>
+        {
+            CheckAuthKey(_Location_RQ.AuthKey);
+            using (var db = OnlineDatabase.Open())
+                return new Location_RS
+                {
+                    Status = Success(),
+                    Location = db.Query<Location>(
+                        "SELECT location_name, location_key::text AS location_key, service_url FROM location ORDER BY location_key").ToList()
+                };
+        }, status => new Location_RS { Status = status });
+    }
+}
