@@ -20,7 +20,16 @@ runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 <<'SQL'
 SELECT 'CREATE ROLE backend LOGIN CREATEDB PASSWORD ''backend''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'backend')\gexec
 SELECT 'CREATE DATABASE backend OWNER backend' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'backend')\gexec
 SQL
-PGOPTIONS=--client-min-messages=warning PGPASSWORD=backend psql -q -h 127.0.0.1 -U backend -d backend -v ON_ERROR_STOP=1 -f src/Schema.sql
+PGOPTIONS=--client-min-messages=warning PGPASSWORD=backend psql -q -h 127.0.0.1 -U backend -d backend -v ON_ERROR_STOP=1 -f src/Schema.sql -f stubs/SqlServer/schema.sql
+
+# The SQL Server stand-in, which the Enterprise Dine-In report reads through.
+dotnet build stubs/SqlServer/SqlServer.csproj -v q -nologo
+if ! (echo >/dev/tcp/127.0.0.1/14330) 2>/dev/null; then
+    mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe &
+    stand_in=$!
+    [ "${1:-}" = start ] || trap 'kill $stand_in' EXIT
+    for _ in $(seq 50); do (echo >/dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
+fi
 
 case "${1:-}" in
     test)

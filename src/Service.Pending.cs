@@ -93,16 +93,6 @@ public partial class Service
         throw new NotImplementedException();
     }
 
-    public EnterpriseDineInLocations_RS EnterpriseDineInLocations(EnterpriseDineInLocations_RQ request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public EnterpriseDineInActiveTables_RS EnterpriseDineInActiveTables(EnterpriseDineInActiveTables_RQ request)
-    {
-        throw new NotImplementedException();
-    }
-
     public Customer_RS Customer(Customer_RQ _Customer_RQ)
     {
         throw new NotImplementedException();
