@@ -83,46 +83,6 @@ public partial class Service
         throw new NotImplementedException();
     }
 
-    public CheckStock_RS CheckStock(CheckStock_RQ _CheckStock_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public CreateCustomer_RS CreateCustomer(CreateCustomer_RQ _CreateCustomer_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public Customer_RS Customer(Customer_RQ _Customer_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public MainGroup_RS MainGroup(MainGroup_RQ _MainGroup_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public SubGroup_RS SubGroup(SubGroup_RQ _SubGroup_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public SubSegment_RS SubSegment(SubSegment_RQ _SubSegment_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public MenuHierarchy_RS MenuHierarchy(MenuHierarchy_RQ _MenuHierarchy_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public Product_RS Product(Product_RQ _Product_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
     public OrderStatus_RS OrderStatus(OrderStatus_RQ _OrderStatus_RQ)
     {
         throw new NotImplementedException();
@@ -163,17 +123,7 @@ public partial class Service
         throw new NotImplementedException();
     }
 
-    public SyncCustomer_RS SyncCustomer(SyncCustomer_RQ _SyncCustomer_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
     public LTSDetails_RS LTSDetails(LTSDetails_RQ LTSDetails_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public FetchProductOnline_RS FetchProductOnline(FetchProductOnline_RQ _FetchProductOnline_RQ)
     {
         throw new NotImplementedException();
     }
@@ -184,11 +134,6 @@ public partial class Service
     }
 
     public OtherDetails_RS OtherDetails(OtherDetails_RQ _FetchStudentDashboard_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public FetchDaywiseProductOnline_RS FetchProductOnlineDayWise(FetchDaywiseProductOnline_RQ _FetchDaywiseProductOnline_RQ)
     {
         throw new NotImplementedException();
     }
@@ -264,11 +209,6 @@ public partial class Service
     }
 
     public UpdateBulkOrder_RS UpdateBulkOrder(UpdateBulkOrder_RQ request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public UpdateCustomerAddress_RS UpdateCustomerAddress(UpdateCustomerAddress_RQ request)
     {
         throw new NotImplementedException();
     }

@@ -63,6 +63,60 @@ public partial class Service : IService
         return new RequestRefused("103", message);
     }
 
+    private static string Required(string value, string name)
+    {
+        if (string.IsNullOrWhiteSpace(value))
+            throw Invalid(name + " is required.");
+        return value.Trim();
+    }
+
+    /// <summary>A key sent as text: null when not sent, 102 when it is not a whole number.</summary>
+    private static int? OptionalKey(string value, string name)
+    {
+        if (string.IsNullOrWhiteSpace(value))
+            return null;
+        int key;
+        if (!int.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out key))
+            throw Invalid(name + " is not a number.");
+        return key;
+    }
+
+    private static int RequiredKey(string value, string name)
+    {
+        return OptionalKey(Required(value, name), name).Value;
+    }
+
+    /// <summary>An amount sent as text: 0 when not sent, 102 when it does not parse.</summary>
+    private static decimal Amount(string value, string name)
+    {
+        if (string.IsNullOrWhiteSpace(value))
+            return 0m;
+        decimal amount;
+        if (!decimal.TryParse(value.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out amount))
+            throw Invalid(name + " is not a number.");
+        return amount;
+    }
+
+    private static DateTime? OptionalDate(string value, string name)
+    {
+        if (string.IsNullOrWhiteSpace(value))
+            return null;
+        DateTime date;
+        if (!DateTime.TryParse(value.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+            throw Invalid(name + " is not a date.");
+        return date;
+    }
+
+    private static string DateText(DateTime? value)
+    {
+        return value == null ? null : value.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+    }
+
+    private static string DateTimeText(DateTime? value)
+    {
+        return value == null ? null : value.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+    }
+
     public int CheckMethod()
     {
         try
