@@ -3,16 +3,6 @@ using TelsaNo.DineIn;
 
 public partial class Service
 {
-    public Delivery_RS Delivery(Delivery_RQ _Delivery_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public DeliveryStatus_RS DeliveryStatus(DeliveryStatus_RQ _DeliveryStatus_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
     public LoyaltyPoint_RS LoyaltyPoint(LoyaltyPoint_RQ _LoyaltyPoint_RQ)
     {
         throw new NotImplementedException();
@@ -43,11 +33,6 @@ public partial class Service
         throw new NotImplementedException();
     }
 
-    public OnlineOrder_RS OnlineOrder(OnlineOrder_RQ _OnlineOrder_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
     public CheckLoyaltyPoint_RS CheckLoyaltyPoint(CheckLoyaltyPoint_RQ _CheckLoyaltyPoint_RQ)
     {
         throw new NotImplementedException();
@@ -74,21 +59,6 @@ public partial class Service
     }
 
     public GetMultiplier_RS GetMultiplier(int cust_key)
-    {
-        throw new NotImplementedException();
-    }
-
-    public CancelOrder_RS CancelOrder(CancelOrder_RQ _CancelOrder_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderStatus_RS OrderStatus(OrderStatus_RQ _OrderStatus_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OMSOrderStatus_RS OMSOrderStatus(OMSOrderStatus_RQ _OrderStatus_RQ)
     {
         throw new NotImplementedException();
     }
@@ -138,46 +108,6 @@ public partial class Service
         throw new NotImplementedException();
     }
 
-    public UpdateOrderStatusOMS_RS UpdateOrderStatusOMS(UpdateOrderStatusOMS_RQ _UpdateOrderStatusOMS_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse AcceptOrder(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse RejectOrder(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse CancelOrderGrubTech(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse StartOrder(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse DispatchedOrder(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse PreparedOrder(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public OrderResponse CompletedOrder(OrderRequest request)
-    {
-        throw new NotImplementedException();
-    }
-
     public ValidateWaiverByMobile_RS ValidateWaiverByMobile(ValidateWaiverByMobile_RQ request)
     {
         throw new NotImplementedException();
@@ -199,21 +129,6 @@ public partial class Service
     }
 
     public GetApprovalRequestStatus_RS GetApprovalRequestStatus(GetApprovalRequestStatus_RQ request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public SaveBulkOrder_RS SaveBulkOrder(SaveBulkOrder_RQ request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public UpdateBulkOrder_RS UpdateBulkOrder(UpdateBulkOrder_RQ request)
-    {
-        throw new NotImplementedException();
-    }
-
-    public TastyGoStatus_RS UpdateTastyGoOrderStatus(TastyGoStatus_RQ request)
     {
         throw new NotImplementedException();
     }
