@@ -3,66 +3,6 @@ using TelsaNo.DineIn;
 
 public partial class Service
 {
-    public LoyaltyPoint_RS LoyaltyPoint(LoyaltyPoint_RQ _LoyaltyPoint_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public InsertGiftVoucherBF_RS InsertGiftVoucherBF(InsertGiftVoucherBF_RQ _InsertVoucher_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public FetchGiftVoucherBF_RS FetchGiftVoucherBF(FetchGiftVoucherBF_RQ _RetriveVoucher_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public InsertVoucher_RS InsertVoucher(InsertVoucher_RQ _InsertVoucher_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public RetriveVoucher_RS RetriveVoucher(RetriveVoucher_RQ _RetriveVoucher_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public UpdateUserVoucher_RS UpdateUsedVoucher(UpdateUserVoucher_RQ _UpdateUserVoucher_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public CheckLoyaltyPoint_RS CheckLoyaltyPoint(CheckLoyaltyPoint_RQ _CheckLoyaltyPoint_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public CheckLoyaltyHistory_RS CheckLoyaltyHistory(CheckLoyaltyHistory_RQ _CheckLoyaltyHistory_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public GetLoyaltyPoint_RS GetLoyaltyPoint(GetLoyaltyPoint_RQ _GetLoyaltyPoint_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public GetLoyaltyHistory_RS GetLoyaltyHistory(GetLoyaltyHistory_RQ _GetLoyaltyHistory_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public ConvertLoyaltyPoint_RS ConvertLoyaltyPoint(ConvertLoyaltyPoint_RQ _ConvertLoyaltyPoint_RQ)
-    {
-        throw new NotImplementedException();
-    }
-
-    public GetMultiplier_RS GetMultiplier(int cust_key)
-    {
-        throw new NotImplementedException();
-    }
-
     public PINRecharge_RS PINRecharge(PINRecharge_RQ _PINRecharge_RQ)
     {
         throw new NotImplementedException();
