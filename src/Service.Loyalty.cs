@@ -42,9 +42,7 @@ public partial class Service
                     : FindCustomer(db, OptionalKey(details.CustomerKey, "CustomerKey"), details.MobileNo, details.Code);
                 if (request.IsCancel == 1)
                 {
-                    db.Execute("INSERT INTO loyalty (customer_key, point, type, amount, trans_hdr_key, order_key) " +
-                               "SELECT customer_key, -point, 'Cancelled', -amount, trans_hdr_key, order_key FROM loyalty " +
-                               "WHERE customer_key = @customer AND trans_hdr_key = @transHdrKey",
+                    ReverseLoyalty(db, "customer_key = @customer AND trans_hdr_key = @transHdrKey",
                         new { customer, transHdrKey = Required(request.TransHdrKey, "TransHdrKey") });
                 }
                 else

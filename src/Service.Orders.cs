@@ -52,6 +52,13 @@ public partial class Service
             new { customer, point, type, amount, transHdrKey, order, discountCode });
     }
 
+    /// <summary>Adds an opposite row for each loyalty row that the condition picks.</summary>
+    private static void ReverseLoyalty(IDbConnection db, string condition, object values)
+    {
+        db.Execute("INSERT INTO loyalty (customer_key, point, type, amount, trans_hdr_key, order_key) " +
+                   "SELECT customer_key, -point, 'Cancelled', -amount, trans_hdr_key, order_key FROM loyalty WHERE " + condition, values);
+    }
+
     /// <summary>The newest order with the caller's key (of a bulk order's days only, when asked).</summary>
     private static int? FindOrder(IDbConnection db, string orderRef, bool dayOrder = false)
     {
@@ -141,9 +148,7 @@ public partial class Service
 
             db.Execute("UPDATE orders SET status = 'Cancelled', remarks = @remarks WHERE order_key = @order",
                 new { remarks = request.Remarks ?? request.Reason, order });
-            db.Execute("INSERT INTO loyalty (customer_key, point, type, amount, trans_hdr_key, order_key) " +
-                       "SELECT customer_key, -point, 'Cancelled', -amount, trans_hdr_key, order_key FROM loyalty WHERE order_key = @order",
-                new { order });
+            ReverseLoyalty(db, "order_key = @order", new { order });
             transaction.Commit();
             return new CancelOrder_RS { Status = Success(), BillSerialNo = current.BillSerialNo };
         }
