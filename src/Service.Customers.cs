@@ -79,13 +79,13 @@ public partial class Service
                 Customer customer = db.QueryFirstOrDefault<Customer>(
                     "SELECT customer_key::text AS customer_key, first_name, last_name, gender, mobile_no, landline FROM customer c " +
                     "WHERE mobile_no = @mobileNo AND (@locationKey IS NULL OR EXISTS (SELECT 1 FROM customer_location cl " +
-                    "WHERE cl.customer_key = c.customer_key AND cl.location_key = @locationKey)) ORDER BY customer_key LIMIT 1",
+                    "WHERE cl.customer_key = c.customer_key AND cl.location_key = @locationKey)) ORDER BY c.customer_key LIMIT 1",
                     new { mobileNo, locationKey });
                 if (customer == null)
                     throw NotFound("Customer not found.");
 
                 customer.AddressDetails = db.Query<AddressDetails>(
-                    "SELECT address_key::text AS address_key, " + AddressColumns + " FROM address WHERE customer_key = @key ORDER BY address_key",
+                    "SELECT address_key::text AS address_key, " + AddressColumns + " FROM address WHERE customer_key = @key ORDER BY address.address_key",
                     new { key = int.Parse(customer.CustomerKey) }).ToList();
                 return new Customer_RS { Status = Success(), CustomerDetails = customer };
             }

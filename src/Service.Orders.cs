@@ -277,11 +277,12 @@ public partial class Service
             var request = _DeliveryStatus_RQ;
             using (var db = OnlineDatabase.Open())
             {
-                SetOrderStatus(db, Required(request.CCMHdrKey, "CCMHdrKey"), Required(request.OrderStatus, "OrderStatus"));
+                string key = Required(request.CCMHdrKey, "CCMHdrKey");
+                SetOrderStatus(db, key, Required(request.OrderStatus, "OrderStatus"));
                 db.Execute("UPDATE orders SET driver_name = COALESCE(@DriverName, driver_name), " +
                            "delivery_start = COALESCE(@DeliveryStartDateTime, delivery_start), delivery_end = COALESCE(@DeliveryEndDateTime, delivery_end), " +
                            "closed_by = COALESCE(@ClosedBy, closed_by), bill_end = COALESCE(@BillEndDateTime, bill_end) WHERE order_key = @order",
-                    new { request.DriverName, request.DeliveryStartDateTime, request.DeliveryEndDateTime, request.ClosedBy, request.BillEndDateTime, order = FindOrder(db, request.CCMHdrKey) });
+                    new { request.DriverName, request.DeliveryStartDateTime, request.DeliveryEndDateTime, request.ClosedBy, request.BillEndDateTime, order = FindOrder(db, key) });
             }
             return new DeliveryStatus_RS { _Status = Success() };
         }, status => new DeliveryStatus_RS { _Status = status });
@@ -418,7 +419,7 @@ public partial class Service
                         new { day.DetailOrderRef, bulk.Order });
                     if (order == null)
                         continue;
-                    db.Execute("UPDATE orders SET delivery_date = @date, order_ref = COALESCE(@NewDetailOrderRef, order_ref) WHERE order_key = @order",
+                    db.Execute("UPDATE orders SET delivery_date = COALESCE(@date, delivery_date), order_ref = COALESCE(@NewDetailOrderRef, order_ref) WHERE order_key = @order",
                         new { date = OptionalDate(day.DeliveryDate, "DeliveryDate"), day.NewDetailOrderRef, order });
                     if (!request.RescheduleOnly)
                     {
@@ -429,6 +430,8 @@ public partial class Service
                     }
                     updated++;
                 }
+                db.Execute("UPDATE orders SET bill_amount = (SELECT COALESCE(sum(bill_amount), 0) FROM orders WHERE parent_order_key = @Order) WHERE order_key = @Order",
+                    new { bulk.Order });
                 transaction.Commit();
             }
             return new UpdateBulkOrder_RS { Status = Success(), OrderRef = orderRef, UpdatedDays = updated };

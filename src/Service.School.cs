@@ -155,7 +155,7 @@ public partial class Service
                 from = OptionalDate(request.FromDate, "FromDate"),
                 to = to == null ? (DateTime?)null : to.Value.Date.AddDays(1)
             };
-            const string InRange = " (@from IS NULL OR {0} >= @from) AND (@to IS NULL OR {0} < @to) ";
+            const string InRange = " (@from::timestamp IS NULL OR {0} >= @from) AND (@to::timestamp IS NULL OR {0} < @to) ";
             const string Sales = " FROM orders o WHERE o.customer_key = @student AND o.status IS DISTINCT FROM 'Cancelled' AND";
 
             using (var db = OnlineDatabase.Open())

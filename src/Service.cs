@@ -92,7 +92,7 @@ public partial class Service : IService
         if (string.IsNullOrWhiteSpace(value))
             return 0m;
         decimal amount;
-        if (!decimal.TryParse(value.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out amount))
+        if (!decimal.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out amount))
             throw Invalid(name + " is not a number.");
         return amount;
     }
@@ -145,7 +145,7 @@ public partial class Service : IService
                 {
                     Status = Success(),
                     Location = db.Query<Location>(
-                        "SELECT location_name, location_key::text AS location_key, service_url FROM location ORDER BY location_key").ToList()
+                        "SELECT location_name, location_key::text AS location_key, service_url FROM location ORDER BY location.location_key").ToList()
                 };
         }, status => new Location_RS { Status = status });
     }

@@ -91,7 +91,7 @@ public class OrderTests : ServiceTest
         Assert.Equal(15.5m, Sql<decimal>("SELECT bill_amount FROM orders WHERE order_ref = @key", new { key }));
         Assert.Equal("Sam", Post<OrderStatus_RS>("OrderStatus", new { AuthKey = Key, OrderKey = key }).OrderStatus.DriverName);
         Assert.Equal("102", Post<Delivery_RS>("Delivery", delivery)._Status.ResultCode);
-        Assert.Equal("102", Post<Delivery_RS>("Delivery", new { AuthKey = Key, BillHeader = new { CCMHdrKey = NewId() }, DeliveryDetails = new { DeliveryCharge = "3,5" } })._Status.ResultCode);
+        Assert.Equal("102", Post<Delivery_RS>("Delivery", new { AuthKey = Key, delivery.CustomerDetails, BillHeader = new { CCMHdrKey = NewId() }, DeliveryDetails = new { DeliveryCharge = "3,5" } })._Status.ResultCode);
         Assert.Equal("103", Post<DeliveryStatus_RS>("DeliveryStatus", new { CCMHdrKey = NewId(), OrderStatus = "x" })._Status.ResultCode);
     }
 

@@ -90,6 +90,7 @@ public class SchoolTests : ServiceTest
         Assert.Equal("G5", answer.StudentDashboard.Grade);
         Assert.Equal(new[] { "Payment", "Sale" }, answer.DateWiseTransaction.Select(t => t.TransactionType));
         Assert.Equal(new[] { "Tea", "Cake" }, answer.ItemWiseTransaction.Select(t => t.ProductName));
+        Assert.Equal(110m, Post<FetchStudentDashboard_RS>("FetchStudentDashboard", new { AuthKey = Key, CustomerKey = student.Key.ToString() }).StudentDashboard.TotalPayment);
         Assert.Equal("102", Post<FetchStudentDashboard_RS>("FetchStudentDashboard", new { AuthKey = Key, CustomerKey = student.Key.ToString(), FromDate = "March" }).Status.ResultCode);
     }
 
