@@ -142,8 +142,8 @@ internal static class DineInDataAccess
     ///
     /// - active tables are anchored on <c>trn_active_table</c>;
     /// - the header is matched with the table's direct <c>hdr_key</c>;
-    /// - detail lines with <c>isVoid</c> 0 or 2 are returned; the bill amount is recalculated
-    ///   from those lines plus the bill's tax rows.
+    /// - detail lines with <c>isVoid</c> 0 or 2 are returned, once each even when the bill stands on
+    ///   several tables; the bill amount is recalculated from those lines plus the bill's tax rows.
     /// </summary>
     internal static SqlCommand CreateActiveBillsCommand(SqlConnection connection)
     {
@@ -204,11 +204,10 @@ SELECT
     ISNULL(d.[amount], 0) AS [Amount],
     ISNULL(d.[isVoid], 0) AS [IsVoid]
 FROM [dbo].[trn_bill_details] AS d
-INNER JOIN [dbo].[trn_active_table] AS a ON d.[bill_hdr_key] = a.[hdr_key]
 LEFT JOIN [dbo].[mst_product] AS p ON p.[prod_key] = d.[prod_key]
 LEFT JOIN [dbo].[mst_product_uom] AS pu ON pu.[prod_uom_key] = d.[prod_uom_key]
 LEFT JOIN [dbo].[mst_uom] AS u ON u.[uom_key] = pu.[uom_key]
-WHERE a.[hdr_key] IS NOT NULL
+WHERE EXISTS (SELECT 1 FROM [dbo].[trn_active_table] AS a WHERE d.[bill_hdr_key] = a.[hdr_key])
   AND ISNULL(d.[isVoid], 0) IN (0, 2)
 ORDER BY d.[bill_hdr_key], d.[bill_dtl_row_id];";
 

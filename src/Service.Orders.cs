@@ -130,7 +130,7 @@ public partial class Service
 
     /// <summary>
     /// Cancels the order OrderKey (ExternalReferenceId when it comes from Grubtech), keeping the
-    /// Remarks (the Reason), and reverses its loyalty rows.
+    /// Remarks (the Reason) when sent, and reverses its loyalty rows.
     /// </summary>
     private static CancelOrder_RS Cancel(CancelOrder_RQ request)
     {
@@ -146,7 +146,7 @@ public partial class Service
             if (current.Status == "Cancelled")
                 throw Invalid("Order is already cancelled.");
 
-            db.Execute("UPDATE orders SET status = 'Cancelled', remarks = @remarks WHERE order_key = @order",
+            db.Execute("UPDATE orders SET status = 'Cancelled', remarks = COALESCE(@remarks, remarks) WHERE order_key = @order",
                 new { remarks = request.Remarks ?? request.Reason, order });
             ReverseLoyalty(db, "order_key = @order", new { order });
             transaction.Commit();

@@ -13,10 +13,15 @@ using TelsaNo.DineIn;
 /// </summary>
 public partial class Service
 {
-    /// <summary>A student's balance: its payments less its orders that are not cancelled.</summary>
+    /// <summary>
+    /// A student's balance: its payments less its orders that are not cancelled. A bulk order counts
+    /// through its day orders, which hold its lines and amounts.
+    /// </summary>
     private const string StudentBalanceColumn =
         "COALESCE((SELECT sum(p.amount) FROM payment_history p WHERE p.customer_key = c.customer_key), 0) - " +
-        "COALESCE((SELECT sum(o.bill_amount) FROM orders o WHERE o.customer_key = c.customer_key AND o.status IS DISTINCT FROM 'Cancelled'), 0)";
+        "COALESCE((SELECT sum(o.bill_amount) FROM orders o WHERE o.customer_key = c.customer_key AND o.status IS DISTINCT FROM 'Cancelled' AND" + NotBulkHeader + "), 0)";
+
+    private const string NotBulkHeader = " (o.parent_order_key IS NOT NULL OR o.source IS DISTINCT FROM 'Bulk') ";
 
     public StudentRegistration_RS StudentRegistration(StudentRegistration_RQ _StudentRegistration_RQ)
     {
@@ -156,7 +161,7 @@ public partial class Service
                 to = to == null ? (DateTime?)null : to.Value.Date.AddDays(1)
             };
             const string InRange = " (@from::timestamp IS NULL OR {0} >= @from) AND (@to::timestamp IS NULL OR {0} < @to) ";
-            const string Sales = " FROM orders o WHERE o.customer_key = @student AND o.status IS DISTINCT FROM 'Cancelled' AND";
+            const string Sales = " FROM orders o WHERE o.customer_key = @student AND o.status IS DISTINCT FROM 'Cancelled' AND" + NotBulkHeader + "AND";
 
             using (var db = OnlineDatabase.Open())
             {

@@ -57,7 +57,7 @@ public class EnterpriseDineInTests : ServiceTest
         int a = int.Parse(NewId().Substring(0, 8)), b = a + 1;
         Sql<object>("INSERT INTO dbo.\"db_inv_location_" + prefix + "\" VALUES (5, 'Marina', @route)", new { route = Encrypt(Branch) });
         Sql<object>(@"DELETE FROM dbo.trn_active_table;
-            INSERT INTO dbo.trn_active_table VALUES (@b, 2, 'T2', 1, 0), (@a, 1, 'T1', 1, 0);
+            INSERT INTO dbo.trn_active_table VALUES (@b, 2, 'T2', 1, 0), (@a, 1, 'T1', 1, 0), (@a, 3, 'T3', 1, 0);
             INSERT INTO dbo.trn_bill_header VALUES (@a, 'B1', 'S1', 'Ann', '2026-08-29 13:05:00', 0, ''), (@b, 'B2', 'S2', 'Bo', NULL, 0, '');
             INSERT INTO dbo.mst_product VALUES (@a, 'Burger');
             INSERT INTO dbo.trn_bill_details (bill_hdr_key, bill_dtl_row_id, prod_key, qty, amount, item_disc_amt, ""isVoid"")

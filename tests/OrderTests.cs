@@ -9,7 +9,7 @@ public class OrderTests : ServiceTest
     {
         return Post<OnlineOrder_RS>("OnlineOrder", new
         {
-            AuthKey = Key, OrderKey = orderRef, BillDiscAmount = 1m, LoyaltyPoints = redeem,
+            AuthKey = Key, OrderKey = orderRef, BillDiscAmount = 1m, LoyaltyPoints = redeem, Remarks = "r",
             CustomerDetails = new { MobileNo = mobile },
             OrderDetails = new[] { new { SerialNo = 1, Price = 5m, Quantity = 2m, Amount = 10m }, new { SerialNo = 2, Price = 5m, Quantity = 1m, Amount = 5m } },
             OtherDetails = new[] { new { Key = 1, Name = "Service", Amount = 2m } }
@@ -48,10 +48,11 @@ public class OrderTests : ServiceTest
         string orderRef = NewId(), mobile = NewId();
         var placed = Place(orderRef, mobile);
 
-        var cancelled = Post<CancelOrder_RS>("CancelOrder", new { AuthKey = Key, OrderKey = orderRef, Remarks = "late" });
+        var cancelled = Post<CancelOrder_RS>("CancelOrder", new { AuthKey = Key, OrderKey = orderRef });
 
         Assert.Equal(placed.BillSerialNo, cancelled.BillSerialNo);
         Assert.Equal("Cancelled", Status(orderRef));
+        Assert.Equal("r", Sql<string>("SELECT remarks FROM orders WHERE order_ref = @orderRef", new { orderRef }));
         Assert.Equal(0m, Balance(mobile));
         Assert.Equal("102", Post<CancelOrder_RS>("CancelOrder", new { AuthKey = Key, OrderKey = orderRef }).Status.ResultCode);
         Assert.Equal("103", Post<CancelOrder_RS>("CancelOrder", new { AuthKey = Key, OrderKey = NewId() }).Status.ResultCode);

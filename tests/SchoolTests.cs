@@ -80,17 +80,21 @@ public class SchoolTests : ServiceTest
         Pay(student, 100);
         Pay(student, 10, "2026-05-01 08:00:00");
         Order(student.Key, 25);
+        Post<SaveBulkOrder_RS>("SaveBulkOrder", new { AuthKey = Key, OrderRef = NewId(), CustomerDetails = new { CustomerKey = student.Key.ToString() },
+            OrderDays = new[] { new { OrderDetails = new[] { new { Amount = 10m } } } } });
 
         var answer = Post<FetchStudentDashboard_RS>("FetchStudentDashboard", new { AuthKey = Key, CustomerKey = student.Key.ToString(), FromDate = "2026-03-01", ToDate = "2026-03-02" });
 
-        Assert.Equal(85m, answer.StudentDashboard.StudentBalance);
+        Assert.Equal(75m, answer.StudentDashboard.StudentBalance);
         Assert.Equal(100m, answer.StudentDashboard.TotalPayment);
         Assert.Equal(25m, answer.StudentDashboard.TotalSales);
         Assert.Equal(20m, answer.StudentDashboard.TopConsume);
         Assert.Equal("G5", answer.StudentDashboard.Grade);
         Assert.Equal(new[] { "Payment", "Sale" }, answer.DateWiseTransaction.Select(t => t.TransactionType));
         Assert.Equal(new[] { "Tea", "Cake" }, answer.ItemWiseTransaction.Select(t => t.ProductName));
-        Assert.Equal(110m, Post<FetchStudentDashboard_RS>("FetchStudentDashboard", new { AuthKey = Key, CustomerKey = student.Key.ToString() }).StudentDashboard.TotalPayment);
+        var allTime = Post<FetchStudentDashboard_RS>("FetchStudentDashboard", new { AuthKey = Key, CustomerKey = student.Key.ToString() }).StudentDashboard;
+        Assert.Equal(110m, allTime.TotalPayment);
+        Assert.Equal(35m, allTime.TotalSales);
         Assert.Equal("102", Post<FetchStudentDashboard_RS>("FetchStudentDashboard", new { AuthKey = Key, CustomerKey = student.Key.ToString(), FromDate = "March" }).Status.ResultCode);
     }
 
