@@ -13,15 +13,17 @@ using TelsaNo.DineIn;
 /// </summary>
 public partial class Service
 {
-    /// <summary>
-    /// A student's balance: its payments less its orders that are not cancelled. A bulk order counts
-    /// through its day orders, which hold its lines and amounts.
-    /// </summary>
+    /// <summary>A student's balance: its payments less its spending orders.</summary>
     private const string StudentBalanceColumn =
         "COALESCE((SELECT sum(p.amount) FROM payment_history p WHERE p.customer_key = c.customer_key), 0) - " +
-        "COALESCE((SELECT sum(o.bill_amount) FROM orders o WHERE o.customer_key = c.customer_key AND o.status IS DISTINCT FROM 'Cancelled' AND" + NotBulkHeader + "), 0)";
+        "COALESCE((SELECT sum(o.bill_amount) FROM orders o WHERE o.customer_key = c.customer_key AND" + SpendingOrder + "), 0)";
 
-    private const string NotBulkHeader = " (o.parent_order_key IS NOT NULL OR o.source IS DISTINCT FROM 'Bulk') ";
+    /// <summary>
+    /// An order o that spends: not cancelled, and not a bulk order itself, which counts through its
+    /// day orders (they hold its lines and amounts).
+    /// </summary>
+    private const string SpendingOrder =
+        " o.status IS DISTINCT FROM 'Cancelled' AND (o.parent_order_key IS NOT NULL OR o.source IS DISTINCT FROM 'Bulk') ";
 
     public StudentRegistration_RS StudentRegistration(StudentRegistration_RQ _StudentRegistration_RQ)
     {
@@ -161,7 +163,7 @@ public partial class Service
                 to = to == null ? (DateTime?)null : to.Value.Date.AddDays(1)
             };
             const string InRange = " (@from::timestamp IS NULL OR {0} >= @from) AND (@to::timestamp IS NULL OR {0} < @to) ";
-            const string Sales = " FROM orders o WHERE o.customer_key = @student AND o.status IS DISTINCT FROM 'Cancelled' AND" + NotBulkHeader + "AND";
+            const string Sales = " FROM orders o WHERE o.customer_key = @student AND" + SpendingOrder + "AND";
 
             using (var db = OnlineDatabase.Open())
             {
