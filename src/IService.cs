@@ -40,11 +40,11 @@ public interface IService
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-    InsertGiftVoucherBF_RS InsertGiftVoucherBF(InsertGiftVoucherBF_RQ _InsertVoucher_RQ);
+    InsertGiftVoucherBF_RS InsertGiftVoucherBF(InsertGiftVoucherBF_RQ _InsertGiftVoucherBF_RQ);
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-    FetchGiftVoucherBF_RS FetchGiftVoucherBF(FetchGiftVoucherBF_RQ _RetriveVoucher_RQ);
+    FetchGiftVoucherBF_RS FetchGiftVoucherBF(FetchGiftVoucherBF_RQ _FetchGiftVoucherBF_RQ);
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
@@ -149,7 +149,7 @@ public interface IService
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-    OMSOrderStatus_RS OMSOrderStatus(OMSOrderStatus_RQ _OrderStatus_RQ);
+    OMSOrderStatus_RS OMSOrderStatus(OMSOrderStatus_RQ _OMSOrderStatus_RQ);
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
@@ -181,7 +181,7 @@ public interface IService
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-    LTSDetails_RS LTSDetails(LTSDetails_RQ LTSDetails_RQ);
+    LTSDetails_RS LTSDetails(LTSDetails_RQ _LTSDetails_RQ);
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
@@ -193,7 +193,7 @@ public interface IService
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-    OtherDetails_RS OtherDetails(OtherDetails_RQ _FetchStudentDashboard_RQ);
+    OtherDetails_RS OtherDetails(OtherDetails_RQ _OtherDetails_RQ);
 
     [OperationContract]
     [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]

@@ -160,21 +160,20 @@ public partial class Service
         }, status => new CheckLicense_RS { Status = status, IsActive = false });
     }
 
-    public LTSDetails_RS LTSDetails(LTSDetails_RQ LTSDetails_RQ)
+    public LTSDetails_RS LTSDetails(LTSDetails_RQ _LTSDetails_RQ)
     {
         return Answer(() =>
         {
-            var request = LTSDetails_RQ;
-            Required(request.CompanyCode, "CompanyCode");
-            Required(request.AppId, "AppId");
-            Required(request.BranchCode, "BranchCode");
-            Required(request.WorkstationNo, "WorkstationNo");
+            Required(_LTSDetails_RQ.CompanyCode, "CompanyCode");
+            Required(_LTSDetails_RQ.AppId, "AppId");
+            Required(_LTSDetails_RQ.BranchCode, "BranchCode");
+            Required(_LTSDetails_RQ.WorkstationNo, "WorkstationNo");
             using (var db = OnlineDatabase.Open())
                 db.Execute("INSERT INTO lts_details (company_code, app_id, branch_code, workstation_no, serial_no, computer_name, expiry_date, terminal_no) " +
                            "VALUES (@CompanyCode, @AppId, @BranchCode, @WorkstationNo, @SerialNo, @ComputerName, @ExpiryDate, @TerminalNo) " +
                            "ON CONFLICT (company_code, app_id, branch_code, workstation_no) DO UPDATE SET serial_no = excluded.serial_no, " +
                            "computer_name = excluded.computer_name, expiry_date = excluded.expiry_date, terminal_no = excluded.terminal_no, updated_at = now()",
-                    request);
+                    _LTSDetails_RQ);
             return new LTSDetails_RS { Status = Success() };
         }, status => new LTSDetails_RS { Status = status });
     }

@@ -33,23 +33,22 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _LoyaltyPoint_RQ;
-            Customer_Details details = request.CustomerDetails ?? new Customer_Details();
+            Customer_Details details = _LoyaltyPoint_RQ.CustomerDetails ?? new Customer_Details();
             using (var db = OnlineDatabase.Open())
             {
-                int customer = request.CustKey > 0 ? FindCustomer(db, request.CustKey)
+                int customer = _LoyaltyPoint_RQ.CustKey > 0 ? FindCustomer(db, _LoyaltyPoint_RQ.CustKey)
                     : FindCustomer(db, OptionalKey(details.CustomerKey, "CustomerKey"), details.MobileNo, details.Code);
-                if (request.IsCancel == 1)
+                if (_LoyaltyPoint_RQ.IsCancel == 1)
                 {
                     ReverseLoyalty(db, "customer_key = @customer AND trans_hdr_key = @transHdrKey",
-                        new { customer, transHdrKey = Required(request.TransHdrKey, "TransHdrKey") });
+                        new { customer, transHdrKey = Required(_LoyaltyPoint_RQ.TransHdrKey, "TransHdrKey") });
                 }
                 else
                 {
-                    if (request.EarnedPoints != 0)
-                        AddLoyalty(db, customer, request.EarnedPoints, "Earned", request.BillAmount, request.TransHdrKey, request.OrderKey);
-                    if (request.RedeemPoints != 0)
-                        AddLoyalty(db, customer, -request.RedeemPoints, "Redeemed", request.BillAmount, request.TransHdrKey, request.OrderKey);
+                    if (_LoyaltyPoint_RQ.EarnedPoints != 0)
+                        AddLoyalty(db, customer, _LoyaltyPoint_RQ.EarnedPoints, "Earned", _LoyaltyPoint_RQ.BillAmount, _LoyaltyPoint_RQ.TransHdrKey, _LoyaltyPoint_RQ.OrderKey);
+                    if (_LoyaltyPoint_RQ.RedeemPoints != 0)
+                        AddLoyalty(db, customer, -_LoyaltyPoint_RQ.RedeemPoints, "Redeemed", _LoyaltyPoint_RQ.BillAmount, _LoyaltyPoint_RQ.TransHdrKey, _LoyaltyPoint_RQ.OrderKey);
                 }
 
                 Customer_Details answer = db.QuerySingle<Customer_Details>(
@@ -131,14 +130,13 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _ConvertLoyaltyPoint_RQ;
-            CheckAuthKey(request.AuthKey);
+            CheckAuthKey(_ConvertLoyaltyPoint_RQ.AuthKey);
             using (var db = OnlineDatabase.Open())
             {
-                int customer = FindCustomer(db, RequiredKey(request.CustomerKey, "CustomerKey"));
-                if (request.LoyaltyPoint > LoyaltyBalance(db, customer))
+                int customer = FindCustomer(db, RequiredKey(_ConvertLoyaltyPoint_RQ.CustomerKey, "CustomerKey"));
+                if (_ConvertLoyaltyPoint_RQ.LoyaltyPoint > LoyaltyBalance(db, customer))
                     throw Invalid("LoyaltyPoint exceeds the balance.");
-                AddLoyalty(db, customer, -request.LoyaltyPoint, "Converted", request.LoyaltyAmt, null, null, request.DiscountCode);
+                AddLoyalty(db, customer, -_ConvertLoyaltyPoint_RQ.LoyaltyPoint, "Converted", _ConvertLoyaltyPoint_RQ.LoyaltyAmt, null, null, _ConvertLoyaltyPoint_RQ.DiscountCode);
             }
             return new ConvertLoyaltyPoint_RS { Status = Success() };
         }, status => new ConvertLoyaltyPoint_RS { Status = status });
@@ -149,16 +147,15 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _InsertVoucher_RQ;
             var voucher = new
             {
-                serial = Required(request.VoucherSerialNo, "VoucherSerialNo"),
-                request.BillSerialNo,
-                amount = Amount(request.Amount, "Amount"),
-                created = OptionalDate(request.CreatedDate, "CreatedDate"),
-                valid = OptionalDate(request.ValidDate, "ValidDate"),
-                request.TransHdrId,
-                request.GVTypeKey
+                serial = Required(_InsertVoucher_RQ.VoucherSerialNo, "VoucherSerialNo"),
+                _InsertVoucher_RQ.BillSerialNo,
+                amount = Amount(_InsertVoucher_RQ.Amount, "Amount"),
+                created = OptionalDate(_InsertVoucher_RQ.CreatedDate, "CreatedDate"),
+                valid = OptionalDate(_InsertVoucher_RQ.ValidDate, "ValidDate"),
+                _InsertVoucher_RQ.TransHdrId,
+                _InsertVoucher_RQ.GVTypeKey
             };
             using (var db = OnlineDatabase.Open())
             {
@@ -214,7 +211,7 @@ public partial class Service
         "SELECT voucher_serial_no AS gv_serial_no, amount::text, to_char(valid_date, 'YYYY-MM-DD') AS valid_date, " +
         "to_char(created_date, 'YYYY-MM-DD HH24:MI:SS') AS issued_date FROM voucher ";
 
-    public InsertGiftVoucherBF_RS InsertGiftVoucherBF(InsertGiftVoucherBF_RQ _InsertVoucher_RQ)
+    public InsertGiftVoucherBF_RS InsertGiftVoucherBF(InsertGiftVoucherBF_RQ _InsertGiftVoucherBF_RQ)
     {
         return Answer(() =>
         {
@@ -224,7 +221,7 @@ public partial class Service
                     "INSERT INTO voucher (voucher_serial_no, amount, created_date, valid_date, trans_hdr_id, is_gift_bf) " +
                     "VALUES ('GV' || nextval('gift_voucher_no_seq'), @amount, now(), now() + make_interval(days => @days), @transHdrId, true) " +
                     "RETURNING voucher_serial_no",
-                    new { amount = Settings.Default.GiftVoucherBFAmount, days = Settings.Default.GiftVoucherBFValidDays, transHdrId = Required(_InsertVoucher_RQ.TransHdrId, "TransHdrId") });
+                    new { amount = Settings.Default.GiftVoucherBFAmount, days = Settings.Default.GiftVoucherBFValidDays, transHdrId = Required(_InsertGiftVoucherBF_RQ.TransHdrId, "TransHdrId") });
                 return new InsertGiftVoucherBF_RS
                 {
                     _Status = Success(),
@@ -234,7 +231,7 @@ public partial class Service
         }, status => new InsertGiftVoucherBF_RS { _Status = status });
     }
 
-    public FetchGiftVoucherBF_RS FetchGiftVoucherBF(FetchGiftVoucherBF_RQ _RetriveVoucher_RQ)
+    public FetchGiftVoucherBF_RS FetchGiftVoucherBF(FetchGiftVoucherBF_RQ _FetchGiftVoucherBF_RQ)
     {
         return Answer(() =>
         {
@@ -243,7 +240,7 @@ public partial class Service
                 {
                     _Status = Success(),
                     _VoucherDetails = db.Query<VoucherBFDetails>(GiftVoucherColumns + "WHERE is_gift_bf AND trans_hdr_id = @transHdrId ORDER BY created_date, voucher_serial_no",
-                        new { transHdrId = Required(_RetriveVoucher_RQ.TransHdrId, "TransHdrId") }).ToList()
+                        new { transHdrId = Required(_FetchGiftVoucherBF_RQ.TransHdrId, "TransHdrId") }).ToList()
                 };
         }, status => new FetchGiftVoucherBF_RS { _Status = status });
     }

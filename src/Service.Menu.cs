@@ -203,9 +203,8 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _FetchDaywiseProductOnline_RQ;
-            CheckAuthKey(request.AuthKey);
-            if (request.Month < 1 || request.Month > 12 || request.Year < 1 || request.Year > 9999)
+            CheckAuthKey(_FetchDaywiseProductOnline_RQ.AuthKey);
+            if (_FetchDaywiseProductOnline_RQ.Month < 1 || _FetchDaywiseProductOnline_RQ.Month > 12 || _FetchDaywiseProductOnline_RQ.Year < 1 || _FetchDaywiseProductOnline_RQ.Year > 9999)
                 throw Invalid("Month or Year is out of range.");
 
             using (var db = OnlineDatabase.Open())
@@ -218,7 +217,7 @@ public partial class Service
                         "p.category_name, d.*" + MenuJoins + "JOIN day_menu d ON d.prod_key = p.prod_key " +
                         "LEFT JOIN stock st ON st.prod_key = p.prod_key AND st.location_key = d.location_key " +
                         "WHERE d.location_key = @location AND d.month = @month ORDER BY p.product_name, p.prod_key",
-                        new { location = request.LocationKey, month = new DateTime(request.Year, request.Month, 1) }).ToList()
+                        new { location = _FetchDaywiseProductOnline_RQ.LocationKey, month = new DateTime(_FetchDaywiseProductOnline_RQ.Year, _FetchDaywiseProductOnline_RQ.Month, 1) }).ToList()
                 };
         }, status => new FetchDaywiseProductOnline_RS { Status = status });
     }

@@ -80,30 +80,29 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _OnlineOrder_RQ;
-            CheckAuthKey(request.AuthKey);
-            int? location = OptionalKey(request.LocationKey, "LocationKey");
-            var deliveryDate = OptionalDate(request.DeliveryDate, "DeliveryDate");
-            decimal billAmount = (request.OrderDetails ?? new List<OrderDetails>()).Sum(line => line.Amount)
-                + (request.OtherDetails ?? new List<OtherDetails>()).Sum(other => other.Amount) - request.BillDiscAmount;
+            CheckAuthKey(_OnlineOrder_RQ.AuthKey);
+            int? location = OptionalKey(_OnlineOrder_RQ.LocationKey, "LocationKey");
+            var deliveryDate = OptionalDate(_OnlineOrder_RQ.DeliveryDate, "DeliveryDate");
+            decimal billAmount = (_OnlineOrder_RQ.OrderDetails ?? new List<OrderDetails>()).Sum(line => line.Amount)
+                + (_OnlineOrder_RQ.OtherDetails ?? new List<OtherDetails>()).Sum(other => other.Amount) - _OnlineOrder_RQ.BillDiscAmount;
 
             using (var db = OnlineDatabase.Open())
             using (var transaction = db.BeginTransaction())
             {
-                var customer = SaveCustomer(db, request.CustomerDetails);
+                var customer = SaveCustomer(db, _OnlineOrder_RQ.CustomerDetails);
                 int order = db.ExecuteScalar<int>(OrderInsert, new
                 {
-                    orderRef = request.OrderKey, parent = (int?)null, location, customer = customer.Customer, address = customer.Address,
-                    source = "Online", status = NewOrderStatus, remarks = request.Remarks, orderBy = request.OrderBy, deliveryDate,
-                    billAmount, billDisc = request.BillDiscAmount, deliveryCharge = 0m
+                    orderRef = _OnlineOrder_RQ.OrderKey, parent = (int?)null, location, customer = customer.Customer, address = customer.Address,
+                    source = "Online", status = NewOrderStatus, remarks = _OnlineOrder_RQ.Remarks, orderBy = _OnlineOrder_RQ.OrderBy, deliveryDate,
+                    billAmount, billDisc = _OnlineOrder_RQ.BillDiscAmount, deliveryCharge = 0m
                 });
-                InsertLines(db, order, request.OrderDetails);
-                InsertPayments(db, order, request.PaymentDetails);
+                InsertLines(db, order, _OnlineOrder_RQ.OrderDetails);
+                InsertPayments(db, order, _OnlineOrder_RQ.PaymentDetails);
                 db.Execute("INSERT INTO order_other VALUES (@order, @Key, @Name, @Amount, @VATAmount)",
-                    (request.OtherDetails ?? new List<OtherDetails>()).Select(other => new { order, other.Key, other.Name, other.Amount, other.VATAmount }));
+                    (_OnlineOrder_RQ.OtherDetails ?? new List<OtherDetails>()).Select(other => new { order, other.Key, other.Name, other.Amount, other.VATAmount }));
 
-                if (request.LoyaltyPoints != 0)
-                    AddLoyalty(db, customer.Customer, -request.LoyaltyPoints, "Redeemed", null, null, order);
+                if (_OnlineOrder_RQ.LoyaltyPoints != 0)
+                    AddLoyalty(db, customer.Customer, -_OnlineOrder_RQ.LoyaltyPoints, "Redeemed", null, null, order);
                 decimal earned = billAmount * db.ExecuteScalar<decimal>(
                     "SELECT loyalty_multiplier FROM customer WHERE customer_key = @Customer", new { customer.Customer });
                 AddLoyalty(db, customer.Customer, earned, "Earned", billAmount, null, order);
@@ -172,17 +171,17 @@ public partial class Service
         }, status => new OrderStatus_RS { Status = status });
     }
 
-    public OMSOrderStatus_RS OMSOrderStatus(OMSOrderStatus_RQ _OrderStatus_RQ)
+    public OMSOrderStatus_RS OMSOrderStatus(OMSOrderStatus_RQ _OMSOrderStatus_RQ)
     {
         return Answer(() =>
         {
-            CheckAuthKey(_OrderStatus_RQ.AuthKey);
+            CheckAuthKey(_OMSOrderStatus_RQ.AuthKey);
             using (var db = OnlineDatabase.Open())
             {
                 string status = db.QueryFirstOrDefault<string>(
                     "SELECT o.status FROM orders o JOIN customer c ON c.customer_key = o.customer_key " +
                     "WHERE o.order_ref = @orderRef AND c.mobile_no = @mobile ORDER BY o.order_key DESC LIMIT 1",
-                    new { orderRef = Required(_OrderStatus_RQ.OrderKey, "OrderKey"), mobile = Required(_OrderStatus_RQ.MobileNumber, "MobileNumber") });
+                    new { orderRef = Required(_OMSOrderStatus_RQ.OrderKey, "OrderKey"), mobile = Required(_OMSOrderStatus_RQ.MobileNumber, "MobileNumber") });
                 if (status == null)
                     throw NotFound("Order not found.");
                 return new OMSOrderStatus_RS { Status = Success(), OrderStatus = status };
@@ -194,15 +193,14 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _UpdateOrderStatusOMS_RQ;
             using (var db = OnlineDatabase.Open())
-                SetOrderStatus(db, Required(request.order_id, "order_id"), Required(request.status_desc, "status_desc"));
+                SetOrderStatus(db, Required(_UpdateOrderStatusOMS_RQ.order_id, "order_id"), Required(_UpdateOrderStatusOMS_RQ.status_desc, "status_desc"));
 
             bool sent = new WhatsAppClient().SendTemplateMessage(new TemplateMessageRequest
             {
-                To = request.mobile_no,
-                TemplateName = request.template_name,
-                Parameters = new List<string> { request.order_id, request.status_desc, request.received_amount }
+                To = _UpdateOrderStatusOMS_RQ.mobile_no,
+                TemplateName = _UpdateOrderStatusOMS_RQ.template_name,
+                Parameters = new List<string> { _UpdateOrderStatusOMS_RQ.order_id, _UpdateOrderStatusOMS_RQ.status_desc, _UpdateOrderStatusOMS_RQ.received_amount }
             });
             return new UpdateOrderStatusOMS_RS
             {
@@ -216,12 +214,11 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _Delivery_RQ;
-            CheckAuthKey(request.AuthKey);
-            if (request.BillHeader == null)
+            CheckAuthKey(_Delivery_RQ.AuthKey);
+            if (_Delivery_RQ.BillHeader == null)
                 throw Invalid("BillHeader is required.");
-            string orderRef = Required(request.BillHeader.CCMHdrKey, "CCMHdrKey");
-            var lines = (request.BillDetails ?? new List<BillDetails>()).Select(line => new
+            string orderRef = Required(_Delivery_RQ.BillHeader.CCMHdrKey, "CCMHdrKey");
+            var lines = (_Delivery_RQ.BillDetails ?? new List<BillDetails>()).Select(line => new
             {
                 SerialNo = (int?)OptionalKey(line.LineNumber, "LineNumber"),
                 line.ProductBarcode,
@@ -233,10 +230,10 @@ public partial class Service
                 Amount = Amount(line.Amount, "Amount"),
                 Remarks = (string)null
             }).ToList();
-            decimal deliveryCharge = request.DeliveryDetails == null ? 0m : Amount(request.DeliveryDetails.DeliveryCharge, "DeliveryCharge");
+            decimal deliveryCharge = _Delivery_RQ.DeliveryDetails == null ? 0m : Amount(_Delivery_RQ.DeliveryDetails.DeliveryCharge, "DeliveryCharge");
 
-            Customer_Details customer = request.CustomerDetails ?? new Customer_Details();
-            Address_Details address = request.AddressDetails;
+            Customer_Details customer = _Delivery_RQ.CustomerDetails ?? new Customer_Details();
+            Address_Details address = _Delivery_RQ.AddressDetails;
             var details = new CustomerDetails
             {
                 CustomerKey = customer.CustomerKey,
@@ -257,7 +254,7 @@ public partial class Service
                 int order = db.ExecuteScalar<int>(OrderInsert, new
                 {
                     orderRef, parent = (int?)null, location = (int?)null, customer = keys.Customer, address = keys.Address,
-                    source = "Delivery", status = NewOrderStatus, remarks = request.BillHeader.BillRemarks, orderBy = request.BillHeader.OpenedBy,
+                    source = "Delivery", status = NewOrderStatus, remarks = _Delivery_RQ.BillHeader.BillRemarks, orderBy = _Delivery_RQ.BillHeader.OpenedBy,
                     deliveryDate = (System.DateTime?)null, billAmount = lines.Sum(line => line.Amount) + deliveryCharge, billDisc = 0m, deliveryCharge
                 });
                 db.Execute(LineInsert, lines.Select(line => new
@@ -274,15 +271,14 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _DeliveryStatus_RQ;
             using (var db = OnlineDatabase.Open())
             {
-                string key = Required(request.CCMHdrKey, "CCMHdrKey");
-                SetOrderStatus(db, key, Required(request.OrderStatus, "OrderStatus"));
+                string key = Required(_DeliveryStatus_RQ.CCMHdrKey, "CCMHdrKey");
+                SetOrderStatus(db, key, Required(_DeliveryStatus_RQ.OrderStatus, "OrderStatus"));
                 db.Execute("UPDATE orders SET driver_name = COALESCE(@DriverName, driver_name), " +
                            "delivery_start = COALESCE(@DeliveryStartDateTime, delivery_start), delivery_end = COALESCE(@DeliveryEndDateTime, delivery_end), " +
                            "closed_by = COALESCE(@ClosedBy, closed_by), bill_end = COALESCE(@BillEndDateTime, bill_end) WHERE order_key = @order",
-                    new { request.DriverName, request.DeliveryStartDateTime, request.DeliveryEndDateTime, request.ClosedBy, request.BillEndDateTime, order = FindOrder(db, key) });
+                    new { _DeliveryStatus_RQ.DriverName, _DeliveryStatus_RQ.DeliveryStartDateTime, _DeliveryStatus_RQ.DeliveryEndDateTime, _DeliveryStatus_RQ.ClosedBy, _DeliveryStatus_RQ.BillEndDateTime, order = FindOrder(db, key) });
             }
             return new DeliveryStatus_RS { _Status = Success() };
         }, status => new DeliveryStatus_RS { _Status = status });

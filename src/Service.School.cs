@@ -29,11 +29,10 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _StudentRegistration_RQ;
-            CheckAuthKey(request.AuthKey);
-            if (request.Parent == null)
+            CheckAuthKey(_StudentRegistration_RQ.AuthKey);
+            if (_StudentRegistration_RQ.Parent == null)
                 throw Invalid("Parent is required.");
-            string mobileNo = Required(request.Parent.MobileNo, "MobileNo");
+            string mobileNo = Required(_StudentRegistration_RQ.Parent.MobileNo, "MobileNo");
             var students = new List<StudentRegistrationResult>();
             using (var db = OnlineDatabase.Open())
             using (var transaction = db.BeginTransaction())
@@ -41,9 +40,9 @@ public partial class Service
                 int parent = db.QueryFirstOrDefault<int?>(
                     "SELECT customer_key FROM customer WHERE mobile_no = @mobileNo ORDER BY customer_key LIMIT 1", new { mobileNo })
                     ?? db.ExecuteScalar<int>("INSERT INTO customer (first_name, email, mobile_no) VALUES (@ParentName, @Email, @mobileNo) RETURNING customer_key",
-                        new { request.Parent.ParentName, request.Parent.Email, mobileNo });
+                        new { _StudentRegistration_RQ.Parent.ParentName, _StudentRegistration_RQ.Parent.Email, mobileNo });
 
-                foreach (StudentRegistrationStudent student in request.Students ?? new List<StudentRegistrationStudent>())
+                foreach (StudentRegistrationStudent student in _StudentRegistration_RQ.Students ?? new List<StudentRegistrationStudent>())
                 {
                     var values = new DynamicParameters(student);
                     values.Add("Parent", parent);
@@ -91,19 +90,18 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _PaymentDetails_RQ;
-            CheckAuthKey(request.AuthKey);
+            CheckAuthKey(_PaymentDetails_RQ.AuthKey);
             var payment = new
             {
-                parent = RequiredKey(request.Key, "Key"),
-                paidAt = OptionalDate(Required(request.DateTime, "DateTime"), "DateTime"),
-                request.Amount,
-                request.SchoolKey
+                parent = RequiredKey(_PaymentDetails_RQ.Key, "Key"),
+                paidAt = OptionalDate(Required(_PaymentDetails_RQ.DateTime, "DateTime"), "DateTime"),
+                _PaymentDetails_RQ.Amount,
+                _PaymentDetails_RQ.SchoolKey
             };
             using (var db = OnlineDatabase.Open())
             {
                 int? student = db.ExecuteScalar<int?>("SELECT min(customer_key) FROM customer WHERE code = @code AND school_key = @SchoolKey",
-                    new { code = Required(request.Code, "Code"), request.SchoolKey });
+                    new { code = Required(_PaymentDetails_RQ.Code, "Code"), _PaymentDetails_RQ.SchoolKey });
                 if (student == null)
                     throw NotFound("Student not found.");
                 string reference = db.ExecuteScalar<string>(
@@ -153,13 +151,12 @@ public partial class Service
     {
         return Answer(() =>
         {
-            var request = _FetchStudentDashboard_RQ;
-            CheckAuthKey(request.AuthKey);
-            DateTime? to = OptionalDate(request.ToDate, "ToDate");
+            CheckAuthKey(_FetchStudentDashboard_RQ.AuthKey);
+            DateTime? to = OptionalDate(_FetchStudentDashboard_RQ.ToDate, "ToDate");
             var range = new
             {
-                student = RequiredKey(request.CustomerKey, "CustomerKey"),
-                from = OptionalDate(request.FromDate, "FromDate"),
+                student = RequiredKey(_FetchStudentDashboard_RQ.CustomerKey, "CustomerKey"),
+                from = OptionalDate(_FetchStudentDashboard_RQ.FromDate, "FromDate"),
                 to = to == null ? (DateTime?)null : to.Value.Date.AddDays(1)
             };
             const string InRange = " (@from::timestamp IS NULL OR {0} >= @from) AND (@to::timestamp IS NULL OR {0} < @to) ";
@@ -196,15 +193,14 @@ public partial class Service
         }, status => new FetchStudentDashboard_RS { Status = status });
     }
 
-    public OtherDetails_RS OtherDetails(OtherDetails_RQ _FetchStudentDashboard_RQ)
+    public OtherDetails_RS OtherDetails(OtherDetails_RQ _OtherDetails_RQ)
     {
         return Answer(() =>
         {
-            var request = _FetchStudentDashboard_RQ;
-            CheckAuthKey(request.AuthKey);
+            CheckAuthKey(_OtherDetails_RQ.AuthKey);
             using (var db = OnlineDatabase.Open())
                 if (db.Execute("UPDATE customer SET allergies = @Allergies, daily_limit = @DailyLimit WHERE customer_key = @key",
-                        new { request.Allergies, request.DailyLimit, key = RequiredKey(request.Key, "Key") }) == 0)
+                        new { _OtherDetails_RQ.Allergies, _OtherDetails_RQ.DailyLimit, key = RequiredKey(_OtherDetails_RQ.Key, "Key") }) == 0)
                     throw NotFound("Customer not found.");
             return new OtherDetails_RS { Status = Success() };
         }, status => new OtherDetails_RS { Status = status });
