@@ -7,7 +7,6 @@ using TelsaNo.DineIn.Properties;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using Dapper;
-using System.Data;
 using Npgsql;
 using System.Data.SqlClient;
 

@@ -6,7 +6,6 @@ using BDO.Repository;
 using TelsaNo.DineIn.Properties;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using System.Runtime.Serialization;
 using System.ServiceModel;
 using Dapper;
 using Npgsql;

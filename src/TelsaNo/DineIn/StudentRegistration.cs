@@ -10,7 +10,6 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using Dapper;
 using Npgsql;
-using System.Data.SqlClient;
 
 namespace TelsaNo.DineIn
 {

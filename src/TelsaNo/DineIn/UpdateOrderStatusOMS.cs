@@ -5,7 +5,6 @@ using System.Runtime.Serialization.Json;
 using TelsaNo.DineIn.Properties;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using System.Runtime.Serialization;
 using System.ServiceModel;
 using Dapper;
 using Npgsql;
